@@ -20,8 +20,8 @@ namespace VR4LifeInstaller
                 
                 string loaderPath = Path.Combine(startupPath, "vr4life_force_loader.ms");
                 string loaderContent = GenerateLoaderContent(scriptsPath);
-                // WriteAllText does not create folders, so a missing startup folder throws here
-                // and lands in the catch, skipping the status report.
+                // WriteAllText does not create folders, and Max makes the startup folder only on its first start.
+                Directory.CreateDirectory(startupPath);
                 File.WriteAllText(loaderPath, loaderContent);
                 bool startupOk = File.Exists(loaderPath);
 
@@ -59,13 +59,13 @@ namespace VR4LifeInstaller
             // copy succeeds.
             if (!Directory.Exists(destFolder)) Directory.CreateDirectory(destFolder);
             
-            if (File.Exists(fileName))
+            // The scripts are looked up beside the exe, whatever the working directory.
+            string source = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, fileName);
+            if (File.Exists(source))
             {
                 string target = Path.Combine(destFolder, fileName);
-                // fileName is relative, so the source is looked up in the current working
-                // directory, not the exe's folder; running from elsewhere makes both copies return
-                // false. Overwrite is on, so reruns replace earlier copies.
-                File.Copy(fileName, target, true);
+                // Overwrite is on, so reruns replace earlier copies.
+                File.Copy(source, target, true);
                 return File.Exists(target);
             }
             return false;

@@ -5,7 +5,7 @@ using Xunit;
 
 namespace VR4LifeInstaller.Tests
 {
-    // Each test runs the built Program.exe under Mono with a fresh HOME and working folder.
+    // Each test runs a copy of the built Program.exe under Mono, with a fresh HOME and the scripts beside it.
     public class ProgramTests
     {
         private static readonly string Exe = Path.GetFullPath(Path.Combine(AppContext.BaseDirectory,
@@ -33,7 +33,9 @@ namespace VR4LifeInstaller.Tests
 
         private (int exitCode, string output) Run()
         {
-            var info = new ProcessStartInfo("mono", "\"" + Exe + "\"")
+            string exe = Path.Combine(workDir, "Program.exe");
+            File.Copy(Exe, exe, true);
+            var info = new ProcessStartInfo("mono", "\"" + exe + "\"")
             {
                 WorkingDirectory = workDir,
                 RedirectStandardInput = true,
@@ -96,12 +98,21 @@ namespace VR4LifeInstaller.Tests
         }
 
         [Fact]
-        public void MissingStartupFolder_ReportsErrorAndEnds()
+        public void StartupFolder_MadeWhenMissing_ErrorWhenBlocked()
         {
             WriteScript("run_vr4life.py", "print('run')\n");
 
-            var (exitCode, output) = Run();
+            // Before Max's first start the startup folder is made for the loader.
+            var (_, output) = Run();
+            Assert.Contains("[Startup Loader]: OK", output);
+            Assert.Contains("VERIFICAÇÃO CONCLUÍDA", output);
+            Assert.True(File.Exists(LoaderPath));
 
+            // A file where the folder belongs ends in the error report.
+            Directory.Delete(Path.GetDirectoryName(LoaderPath)!, true);
+            File.WriteAllText(Path.GetDirectoryName(LoaderPath)!, "");
+            int exitCode;
+            (exitCode, output) = Run();
             Assert.Contains("ERRO DURANTE VERIFICAÇÃO", output);
             Assert.DoesNotContain("Status da Instalação", output);
             Assert.Contains("Pressione qualquer tecla para sair...", output);
