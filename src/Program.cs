@@ -15,8 +15,8 @@ namespace VR4LifeInstaller
                 string startupPath = Path.Combine(max2026Path, @"scripts\startup");
                 string scriptsPath = Path.Combine(max2026Path, @"scripts\VR4Life_Plugin");
 
-                bool old1 = VerifyAndCopy("run_vr4life.py", scriptsPath);
-                bool old2 = VerifyAndCopy("vr4life_updater.py", scriptsPath);
+                bool launcherCopied = VerifyAndCopy("run_vr4life.py", scriptsPath);
+                bool updaterCopied = VerifyAndCopy("vr4life_updater.py", scriptsPath);
                 
                 string loaderPath = Path.Combine(startupPath, "vr4life_force_loader.ms");
                 string loaderContent = GenerateLoaderContent(scriptsPath);
@@ -27,13 +27,13 @@ namespace VR4LifeInstaller
 
                 Console.WriteLine("\n--- Status da Instalação ---");
                 Console.WriteLine("[Scripts Folder]: " + (Directory.Exists(scriptsPath) ? "OK" : "FALHA"));
-                Console.WriteLine("[run_vr4life.py]: " + (old1 ? "COPIADO" : "ERRO: Arquivo original não encontrado"));
-                Console.WriteLine("[vr4life_updater.py]: " + (old2 ? "COPIADO" : "ERRO: Arquivo original não encontrado"));
+                Console.WriteLine("[run_vr4life.py]: " + (launcherCopied ? "COPIADO" : "ERRO: Arquivo original não encontrado"));
+                Console.WriteLine("[vr4life_updater.py]: " + (updaterCopied ? "COPIADO" : "ERRO: Arquivo original não encontrado"));
                 Console.WriteLine("[Startup Loader]: " + (startupOk ? "OK" : "FALHA"));
 
                 // Only the launcher script and the loader decide success; a missing updater script
                 // is reported but still counts as complete.
-                if (old1 && startupOk)
+                if (launcherCopied && startupOk)
                 {
                     Console.WriteLine("\n>>> VERIFICAÇÃO CONCLUÍDA: Arquivos no lugar.");
                     Console.WriteLine("O 3ds Max deve carregar o menu no próximo boot.");
